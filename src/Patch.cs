@@ -47,7 +47,7 @@ namespace FingerprintPatch
                 // Move must succeed before the copy; if the target file is missing or the backup
                 // already exists, nothing is replaced.
                 File.Move(sourcePath, destPath);
-                Logger.Instance.LogInformation("Move file from: " + sourcePath + "to: " + destPath);
+                Logger.Instance.LogInformation("Move file from: " + sourcePath + " to: " + destPath);
                 // The original location becomes the copy target; the new file is taken from this
                 // executable's own folder.
                 destPath = sourcePath;
