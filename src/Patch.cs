@@ -34,6 +34,7 @@ namespace FingerprintPatch
 
             bool is64Bit = Utility.Is64BitOS();            
             IntPtr OldValue = IntPtr.Zero;
+            bool moved = false;
 
             try
             {
@@ -45,8 +46,10 @@ namespace FingerprintPatch
                     Utility.Wow64DisableWow64FsRedirection(ref OldValue);
                 }
                 // Move must succeed before the copy; if the target file is missing or the backup
-                // already exists, nothing is replaced.
+                // already exists, nothing is replaced; if the copy then fails, the moved file is put
+                // back.
                 File.Move(sourcePath, destPath);
+                moved = true;
                 Logger.Instance.LogInformation("Move file from: " + sourcePath + " to: " + destPath);
                 // The original location becomes the copy target; the new file is taken from this
                 // executable's own folder.
@@ -64,6 +67,14 @@ namespace FingerprintPatch
             catch (Exception e)
             {
                 Logger.Instance.LogInformation("An error is occured, error message is: " + e.Message);
+                if (moved)
+                {
+                    sourcePath = Path.Combine(expandedFilePath, patch.backupName);
+                    destPath = Path.Combine(expandedFilePath, patch.fileName);
+                    File.Move(sourcePath, destPath, true);
+                    Logger.Instance.LogInformation("Restore file from: " + sourcePath + " to: " + destPath);
+                }
+                Environment.ExitCode = 1;
             }
             // Closing flushes the log; skipping it may lose buffered lines.
             Logger.Instance.CloseLogFile();

@@ -9,9 +9,10 @@ namespace FingerprintPatch.Tests
     {
         /// <summary>
         /// Copies the program into a new folder, points its config at an install folder holding
-        /// "old" (and, when given, a backup), puts "new" beside the program and runs its apphost.
+        /// "old" (and, when given, a backup), puts the replacement (when given) beside the program
+        /// and runs its apphost.
         /// </summary>
-        private static (string program, string install) RunPatch(string existingBackup)
+        private static (string program, string install) RunPatch(string existingBackup, string replacement = "new")
         {
             // ExpandPath lowercases the path, so the install folder's name must be lowercase.
             string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -30,7 +31,8 @@ namespace FingerprintPatch.Tests
             File.WriteAllText(Path.Combine(install, "driver.dll"), "old");
             if (null != existingBackup)
                 File.WriteAllText(Path.Combine(install, "driver.bak"), existingBackup);
-            File.WriteAllText(Path.Combine(program, "driver.dll"), "new");
+            if (null != replacement)
+                File.WriteAllText(Path.Combine(program, "driver.dll"), replacement);
 
             using (Process p = Process.Start(Path.Combine(program, "FingerprintPatch")))
             {
@@ -69,6 +71,17 @@ namespace FingerprintPatch.Tests
             string log = Log(program);
             Assert.Contains("An error is occured, error message is: ", log);
             Assert.DoesNotContain("Copy file from: ", log);
+            Directory.Delete(Path.GetDirectoryName(program), true);
+        }
+
+        [Fact]
+        public void MissingReplacementPutsInstalledFileBack()
+        {
+            var (program, install) = RunPatch(null, null);
+
+            Assert.Equal("old", File.ReadAllText(Path.Combine(install, "driver.dll")));
+            Assert.False(File.Exists(Path.Combine(install, "driver.bak")));
+            Assert.Contains("An error is occured, error message is: ", Log(program));
             Directory.Delete(Path.GetDirectoryName(program), true);
         }
 
