@@ -31,8 +31,8 @@ namespace FingerprintPatch
                 ConnectionOptions o = new ConnectionOptions();
                 ManagementScope scope = new ManagementScope("\\\\localhost", o);
                 ObjectQuery oq = new ObjectQuery("Select AddressWidth From Win32_Processor");
-                ManagementObjectSearcher query = new ManagementObjectSearcher(scope, oq);
-                ManagementObjectCollection queryCollection = query.Get();
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, oq);
+                ManagementObjectCollection queryCollection = searcher.Get();
 
                 foreach (ManagementObject mo in queryCollection)
                 {                                             
@@ -60,8 +60,8 @@ namespace FingerprintPatch
                 string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                 // Skips the token plus the separator after it, e.g. "%PROGRAMFILES%\A\" (17 chars)
                 // leaves "A\".
-                string s = path.Substring(PROGRAMFILES.Length + 1, path.Length - PROGRAMFILES.Length - 1);                
-                path = Path.Combine(programFiles, s);
+                string relativePath = path.Substring(PROGRAMFILES.Length + 1, path.Length - PROGRAMFILES.Length - 1);                
+                path = Path.Combine(programFiles, relativePath);
             }
             string lowerPath = path.ToLower();
             // Removing " (x86)" steers a 32-bit process's Program Files (x86) path back to the
